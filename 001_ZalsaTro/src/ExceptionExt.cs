@@ -1,5 +1,5 @@
 using ZalsaTro.Reflection;
-using ZalsaTro.Runtime.ProxyShimBuilder;
+using static ZalsaTro.Runtime.ProxyShimBuilder;
 using ZalsaTro.Strings;
 using ZalsaTro.Xml;
 using System.Collections.Generic;

@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using ZalsaTro.Strings;
+using ZalsaTro.Collections;
 using System;
 
 namespace ZalsaTro
