@@ -127,7 +127,7 @@ namespace Wortschatz
         res[1] = null;
       } else {
         filteredWords = dictionary.Where(w => {
-          var txt = field == SearchFields.OriginText ? w.Text : w.TextTranslation;
+          var txt = field == SearchFields.Text ? w.Text : w.TextTranslation;
           // The filter is a regular expression matched case-insensitively against the word or its
           // translation.
           var mtc = txt.RegexIsMatch(filter, RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);

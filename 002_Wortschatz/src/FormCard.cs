@@ -1,11 +1,11 @@
 using System;
 using System.Drawing;
 using System.Linq;
-using System.Windows.Threading;
 using System.Windows.Forms;
 using System.Windows.Forms.VisualStyles;
 using ZalsaTro;
 using ZalsaTro.Strings;
+using ZalsaTro.Collections;
 using ToolStrip = System.Windows.Forms.ToolStrip;
 using ComboBox = System.Windows.Forms.ComboBox;
 
@@ -126,7 +126,7 @@ namespace Wortschatz
             
             if (IsDictOpened())
             {
-                if (timerMsgDisplay.IsEnabled == false)
+                if (timerMsgDisplay.Enabled == false)
                     this.StartCarusel();
                 CtlMsg.Focus();
             }
@@ -544,7 +544,7 @@ namespace Wortschatz
             this.txtInterval.Text = newVal.ToString();
 
             Properties.Settings.Default.NextWordInterval = newVal;
-            this.timerMsgDisplay.Interval = TimeSpan.FromSeconds(newVal);
+            this.timerMsgDisplay.Interval = newVal * 1000;
             // The progress timer ticks every 0.5 s, giving 2 ticks per second. Using two fewer
             // than that as the maximum lets the bar fill without overflowing before the word timer
             // fires. For example, 10 s gives a maximum of 18.
@@ -839,20 +839,20 @@ namespace Wortschatz
             this.PerformLayout();
         }
 
-        //dispatcher timer to rotate messages
-        DispatcherTimer timerMsgDisplay;
-        DispatcherTimer timerPrgInterval;
+        //timer to rotate messages
+        Timer timerMsgDisplay;
+        Timer timerPrgInterval;
 
         void InitCarusel()
         {
-            this.timerMsgDisplay = new DispatcherTimer();
+            this.timerMsgDisplay = new Timer();
             // Each tick goes through StartCarusel, which shows the next word, resets the bar to 0
             // and restarts both timers, keeping them in step.
             this.timerMsgDisplay.Tick += (e, f) => this.StartCarusel();
             
-            this.timerPrgInterval = new DispatcherTimer();
+            this.timerPrgInterval = new Timer();
             // Twice per second, so the bar also moves for the shortest interval of 5 s.
-            this.timerPrgInterval.Interval = TimeSpan.FromSeconds(0.5); //to progress bar survive accuracy of timerMsgDisplay
+            this.timerPrgInterval.Interval = 500; //to progress bar survive accuracy of timerMsgDisplay
             this.timerPrgInterval.Tick += (e, f) => SafeInvoker.InvokeSafe(() => this.prgInterval.Value++);
         }
 

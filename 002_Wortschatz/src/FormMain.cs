@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Wortschatz.Properties;
-using System.Windows.Threading;
 using ZalsaTro.Strings;
 
 namespace Wortschatz
@@ -11,7 +10,7 @@ namespace Wortschatz
   {
     public FormCard FrmCard;
     public TrayMenu TrayMenu;
-    private DispatcherTimer timerCardResume;
+    private Timer timerCardResume;
     private Boolean isOpenDlgShown;
     /// <summary>
     /// The open dialog starts in the program folder, then in the folder of the last file chosen.
@@ -36,7 +35,7 @@ namespace Wortschatz
     public void StartSuspendTimer(int period)
     {
       if (period > 0) {
-        timerCardResume.Interval = TimeSpan.FromMinutes(period);
+        timerCardResume.Interval = period * 60000;
         timerCardResume.Start();
       }
     }
@@ -64,7 +63,7 @@ namespace Wortschatz
       // Shows the inactive icon while the card form is being created.
       TrayMenu.Enabled = false;
       TrayMenu.SetTitle(App.ResMan.GetString("Starting"));
-      timerCardResume = new DispatcherTimer();
+      timerCardResume = new Timer();
       timerCardResume.Tick += (i, f) => FrmCard.ShowCard();
       TrayMenu.Populate();
 
