@@ -463,6 +463,9 @@ namespace ZalsaTro.Controls
             // del 87x91, and 300x40 of content then needs 387x131.
             Size del = this.Size - this.rtMsg.Size;
             Size msg = this._rcMsg.Size;
+            // Mono's RichTextBox never raises ContentsResized, so there the text is measured, in bold
+            // as the widest of its fonts.
+            if (msg.IsEmpty) using (Font bold = new Font(this.rtMsg.Font, FontStyle.Bold)) msg = TextRenderer.MeasureText(this.rtMsg.Text, bold) + new Size(8, 8);
             Size size = msg + del;
 
             Rectangle rcScreen = Screen.GetWorkingArea(this);
