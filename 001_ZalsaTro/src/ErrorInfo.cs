@@ -185,7 +185,8 @@ namespace ZalsaTro {
 
 			if(stack.IsEmpty())
 				return null;
-			string[] sa = stack.Split2("\r\n");
+			// Mono separates frames with a bare LF; the Trim below drops the CR of a CRLF.
+			string[] sa = stack.Split2("\n");
 			int n = sa.Length;
 			StackLine[] lines = new StackLine[n];
 			for(int i=0; i<n; ++i) {

@@ -15,6 +15,17 @@ namespace Wortschatz.Properties
     }
 
     /// <summary>
+    /// Mono's file provider writes a setting that still holds its default as an empty value, so
+    /// Locale would read back as "" at the next start; each value is set before it is written.
+    /// </summary>
+    public override void Save()
+    {
+      foreach (SettingsProperty p in Properties)
+        this[p.Name] = this[p.Name];
+      base.Save();
+    }
+
+    /// <summary>
     /// True until the settings of an earlier version have been taken over.
     /// </summary>
     [UserScopedSetting, DefaultSettingValue("True")]
