@@ -42,9 +42,9 @@ namespace ZalsaTro {
 
 		private static XElement CreateStackFrameElement(StackFrame f) {
 			MethodBase method = f.GetMethod();
-			if(method.GetCustomAttribute<DebuggerHiddenAttribute>(true) != null) {
-				// A null return adds no child in LINQ to XML, so hidden frames simply vanish from
-				// the output.
+			if(method == null || method.GetCustomAttribute<DebuggerHiddenAttribute>(true) != null) {
+				// A null return adds no child in LINQ to XML, so hidden frames, and runtime wrapper
+				// frames that have no method (Mono's), simply vanish from the output.
 				return null;
 			}
 

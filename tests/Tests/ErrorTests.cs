@@ -143,11 +143,15 @@ namespace Tests
     }
 
     [Fact]
-    public void XmlReport_LeavesOutHiddenFrames()
+    public void XmlReport_LeavesOutHiddenAndWrapperFrames()
     {
       var frames = Catch(Hidden).ToErrorXmlEl().Descendants("stackFrame").Select(f => f.Attribute("method").Value);
 
       Assert.Equal(new[] { "Tests.ErrorTests::ThrowInner", "Tests.ErrorTests::Catch" }, frames);
+
+      // The file stream is reached through a runtime wrapper frame that has no method.
+      var io = Catch(() => System.IO.File.ReadAllText("/no/such/file")).ToErrorXmlEl();
+      Assert.Equal("System.IO.DirectoryNotFoundException", io.Descendants("type").Single().Value);
     }
   }
 }
