@@ -10,10 +10,17 @@ namespace Tests
   /// </summary>
   public class DictionaryTests
   {
-    static Dictionaries Load(string content, ref DictInfo info)
+    static Dictionaries NewDictionaries()
     {
+      TestEnv.Init();
       var dicts = new Dictionaries();
       dicts.Init();
+      return dicts;
+    }
+
+    static Dictionaries Load(string content, ref DictInfo info)
+    {
+      var dicts = NewDictionaries();
       Assert.Null(Files.LoadFile(TestEnv.Wdt("d.wdt", "d.xml", TestEnv.DictXml(content)), dicts, ref info));
       return dicts;
     }
@@ -21,10 +28,8 @@ namespace Tests
     [Fact]
     public void LoadFile_ReadsInfoAndCategories()
     {
-      TestEnv.Init();
       var info = new DictInfo();
-      var dicts = new Dictionaries();
-      dicts.Init();
+      var dicts = NewDictionaries();
       string path = TestEnv.GoodDict();
 
       Assert.Null(Files.LoadFile(path, dicts, ref info));
@@ -41,10 +46,8 @@ namespace Tests
     [Fact]
     public void LoadFile_GivesEachErrorItsMessage()
     {
-      TestEnv.Init();
       var info = new DictInfo();
-      var dicts = new Dictionaries();
-      dicts.Init();
+      var dicts = NewDictionaries();
       string notZip = Path.Combine(Path.GetTempPath(), "wortschatz-tests", "plain.wdt");
       Directory.CreateDirectory(Path.GetDirectoryName(notZip));
       File.WriteAllText(notZip, "no zip here");
@@ -60,10 +63,8 @@ namespace Tests
     [Fact]
     public void LoadFile_WithoutTitleOrCategories()
     {
-      TestEnv.Init();
       var info = new DictInfo();
-      var dicts = new Dictionaries();
-      dicts.Init();
+      var dicts = NewDictionaries();
 
       Assert.Null(Files.LoadFile(TestEnv.Wdt("bare.wdt", "a.xml", "<dictionary version=\"1.0\"><content>eins|one\nzwei</content></dictionary>"), dicts, ref info));
 
@@ -76,7 +77,6 @@ namespace Tests
     [Fact]
     public void Categories_NameTheEmptyOne()
     {
-      TestEnv.Init();
       var info = new DictInfo();
       var dicts = Load("eins|||one|Zahl\nzwei|||two\nHaus|||house|Zahl", ref info);
 
@@ -88,7 +88,6 @@ namespace Tests
     [Fact]
     public void Filter_OnWordOrTranslation_AndCategory()
     {
-      TestEnv.Init();
       var info = new DictInfo();
       var dicts = Load(TestEnv.Words, ref info);
 
@@ -105,7 +104,6 @@ namespace Tests
     [Fact]
     public void Carousel_RandomNeverRepeats_InOrderWraps()
     {
-      TestEnv.Init();
       var info = new DictInfo();
       var dicts = Load(TestEnv.Words, ref info);
       dicts.SelectWordsInDict(TestEnv.Str("AllCategory"), "", SearchFields.Text);
