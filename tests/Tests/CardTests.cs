@@ -336,10 +336,11 @@ namespace Tests
     [Fact]
     public void Exit_SavesSettingsAndEndsTheProgramLoop()
     {
-      // A first start: no settings file, every setting at its default and never set.
+      // A first start: no settings file of this test host, every setting at its default and never set.
       string appData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+      string host = Path.GetFileName(Assembly.GetEntryAssembly().Location);
       foreach (var file in Directory.GetFiles(appData, "user.config", SearchOption.AllDirectories))
-        if (File.ReadAllText(file).Contains("Wortschatz.Properties.Settings"))
+        if (file.Contains(host) && File.ReadAllText(file).Contains("Wortschatz.Properties.Settings"))
           File.Delete(file);
       Settings.Default.Reload();
       NotifyIcon icon = null;
