@@ -30,20 +30,12 @@ namespace Tests
       }
     }
 
-    static bool WaitFor(Func<bool> cond)
-    {
-      var sw = Stopwatch.StartNew();
-      while (!cond() && sw.ElapsedMilliseconds < 20000)
-        System.Threading.Thread.Sleep(200);
-      return cond();
-    }
-
     [Fact]
     public void SecondCopy_LeavesAtOnce()
     {
       using (var first = Start(TestEnv.Dir)) {
         try {
-          Assert.True(WaitFor(() => Xdotool("search --pid " + first.Id) != ""));
+          Assert.True(TestEnv.WaitFor(() => Xdotool("search --pid " + first.Id) != "", 20000));
           using (var second = Start(TestEnv.Dir)) {
             Assert.True(second.WaitForExit(15000));
             Assert.Equal(0, second.ExitCode);
@@ -61,7 +53,7 @@ namespace Tests
       // Started outside its folder, the program finds no Locales and fails while building FormMain.
       using (var app = Start(Path.GetTempPath())) {
         string box = null;
-        Assert.True(WaitFor(() => (box = Xdotool("search --onlyvisible --name ^Wortschatz$")) != ""));
+        Assert.True(TestEnv.WaitFor(() => (box = Xdotool("search --onlyvisible --name ^Wortschatz$")) != "", 20000));
         Assert.False(app.HasExited);
 
         Xdotool("key --window " + box.Split('\n')[0] + " Return");
