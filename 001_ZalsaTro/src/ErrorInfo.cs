@@ -90,9 +90,8 @@ namespace ZalsaTro {
 			};
 		}
 		ExceptionData IErrorInfo.GetPrevException() {
-			// Searches backward from just before the real exception. An index of -1 there makes
-			// FindLastIndex throw, so this call needs the real exception at index 1 or later.
-			int firstIndex = GetRealException(_RealException-1);
+			// Searches backward from just before the real exception; at index 0 there is none.
+			int firstIndex = _RealException > 0 ? GetRealException(_RealException-1) : -1;
 			if(firstIndex == -1)
 				return null;
 			ErrorInfoItem eii = ErrorInfoItems[firstIndex];

@@ -50,10 +50,9 @@ namespace ZalsaTro
             if (_StackLines == null)
                 return null;
 
-            // The flag filters rather than widens: true keeps only system lines and false keeps
-            // only non-system lines, so no single call returns both kinds.
+            // True includes the system lines as well; false keeps only the non-system ones.
             var strs = (from v in _StackLines
-                        where v.IsSystem == includeSystem
+                        where includeSystem || !v.IsSystem
                         select v.GetLineText());
             return strs.ToStringDelimited("\r\n");
         }

@@ -68,6 +68,7 @@ namespace Tests
       Assert.Equal("Saving a.txt failed: 3", info.GetExceptionMessageLog());
       Assert.Equal("outer", info.GetException().Message);
       Assert.Equal("disk\u0001 full", info.GetOriginalException().Message);
+      Assert.Contains("ThrowInner", info.GetOriginalException().StackTrace);
       Assert.Equal("Saving a.txt failed: 3", info.GetPrevException().Message);
 
       var stack = ei.ErrorInfoItems[0].StackLines;
@@ -93,6 +94,7 @@ namespace Tests
       Assert.NotEqual("outer", plain.GetExceptionMessage());
       Assert.Equal("root cause", plain.GetExceptionMessageLog());
       Assert.Null(plain.GetPrevException().StackTrace);
+      Assert.Null(((IErrorInfo)Setup(new Exception("single"))).GetPrevException());
     }
 
     [Fact]
@@ -105,7 +107,7 @@ namespace Tests
       Assert.Equal(new[] { true, false, true, true }, lines.Select(l => l.IsSystem));
       Assert.Equal("at My.Code.Run()", lines[1].GetLineText());
       Assert.Equal("at My.Code.Run()", ei.ErrorInfoItems[0].GetStackText(false));
-      Assert.Equal("at System.Reflection.RuntimeMethodInfo.Invoke()\r\n\r\nException rethrown at [0]:", ei.ErrorInfoItems[0].GetStackText(true));
+      Assert.Equal("at System.Reflection.RuntimeMethodInfo.Invoke()\r\nat My.Code.Run()\r\n\r\nException rethrown at [0]:", ei.ErrorInfoItems[0].GetStackText(true));
 
       string text = ((IErrorInfo)ei).GetExceptionMessages();
       Assert.Equal("System.Exception\r\nx\r\nat My.Code.Run()", text);

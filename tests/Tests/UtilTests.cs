@@ -102,6 +102,7 @@ namespace Tests
       Assert.Equal(new[] { "sub.hello.txt", "hello", "txt" }, new[] { info.FullName, info.Name, info.Ext });
       Assert.Equal(13, ResUtils.GetResFileNames(typeof(Wortschatz.FormCard), null).Length);
       Assert.Null(ResUtils.GetResFileNames(42, null));
+      Assert.Null(ResUtils.GetResFileNames("No.Such.Assembly", null));
     }
 
     [Fact]
@@ -168,6 +169,10 @@ namespace Tests
       Assert.Equal("/x/q/f.txt", PathUtils.CombinePaths("../../q/f.txt", "/x/y/z"));
       Assert.Equal("/r/f.txt", PathUtils.CombinePaths("/r/f.txt", "/x"));
       Assert.Throws<DirectoryNotFoundException>(() => PathUtils.CombinePaths("../../f.txt", "/x"));
+      Assert.Equal("/x/f.txt", PathUtils.CombinePaths("../f.txt", "/x/y/"));
+      Assert.Equal("f.txt", PathUtils.CombinePaths("f.txt", null));
+      string f = Path.Combine(Path.GetDirectoryName(AppEnv.StartupPath.TrimEnd('/')), "f.txt");
+      Assert.Equal(f, PathUtils.CombinePaths(PathUtils.GetRelativePath(f, AppEnv.StartupPath), AppEnv.StartupPath));
 
       Assert.Equal("/base/f.txt", PathUtils.GetFullPathName("f.txt", "/base"));
       Assert.Equal("/f.txt", PathUtils.GetFullPathName("/f.txt", "/base"));

@@ -97,9 +97,9 @@ namespace ZalsaTro.IO {
                     "" :
                     Path.GetPathRoot(baseDir);
 
-            // The root is cut off so that baseDir splits into plain folder names. The root is
-            // added back in front when the path is rebuilt.
-            baseDir = baseDir.Substring(root.Length).TrimStart(ch);
+            // The root and the separators at both ends are cut off so that baseDir splits into
+            // plain folder names. The root is added back in front when the path is rebuilt.
+            baseDir = (baseDir ?? "").Substring(root.Length).Trim(ch);
 
             var dir1 = Path.GetDirectoryName(fileName);
             var parts1 = dir1.Split2(ch);
