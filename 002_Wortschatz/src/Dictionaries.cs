@@ -36,8 +36,9 @@ namespace Wortschatz
         Application.DoEvents();
         var cols = l.Split2('|');
         int len = cols.Length;
-        // Missing trailing columns become empty strings; fields are separated by '|'.
-        var wd = len == 0 ? null : new WordData() { 
+        // A blank line is no word. Missing trailing columns become empty strings; fields are
+        // separated by '|'.
+        var wd = l.IsEmptyWS() ? null : new WordData() { 
           Text = cols[0].Trim(), Info = len >= 2 ? cols[1].Trim() : "",
           Transcription = len >= 3 ? cols[2].Trim() : "", TextTranslation = len >= 4 ? cols[3].Trim() : "",
           Category = len >= 5 ? cols[4].Trim() : "", Comment = len >= 6 ? cols[5].Trim() : ""

@@ -40,7 +40,13 @@ namespace Wortschatz
 		/// </summary>
 		void OpenExternLink(string link)
 		{
-			AsyncInvoker.InvokeAsync(() => Process.Start(link));
+			AsyncInvoker.InvokeAsync(() => {
+				// Mono 6 no longer hands a file or a link that is not a program to the desktop.
+				if (Environment.OSVersion.Platform == PlatformID.Unix)
+					Process.Start("xdg-open", "\"" + link + "\"");
+				else
+					Process.Start(link);
+			});
 		}
 
 

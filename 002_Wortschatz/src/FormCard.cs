@@ -510,6 +510,8 @@ namespace Wortschatz
             // Flips between the two ShowOrder values, on the assumption that they are stored as 0
             // and 1.
             int val = 1 - Properties.Settings.Default.ShowOrder;
+            smiOrderRnd.Checked = val == (int)ShowOrder.Random;
+            smiOrderSeq.Checked = !smiOrderRnd.Checked;
             this.SettingShowOrder((ShowOrder)val);
             StartCarusel();
         }
@@ -561,14 +563,13 @@ namespace Wortschatz
         }
 
         /// <summary>
-        /// Puts the opened file first, ahead of at most 4 earlier entries, and drops duplicates.
-        /// The list therefore holds at most 5 names, and reopening a listed file moves it to the
-        /// front.
+        /// Puts the opened file first, drops duplicates and keeps at most 5 names, so reopening a
+        /// listed file moves it to the front.
         /// </summary>
         void SettingsRecentDicts(string filename)
         {
-            var recents = Properties.Settings.Default.RecentDicts.Split3(",").Take(4);
-            string newRecents = Enumerable.Repeat(filename, 1).Concat(recents).Distinct().ToStringDelimited(",");
+            var recents = Properties.Settings.Default.RecentDicts.Split3(",");
+            string newRecents = Enumerable.Repeat(filename, 1).Concat(recents).Distinct().Take(5).ToStringDelimited(",");
             
             Properties.Settings.Default.RecentDicts = newRecents;
             App.FrmMain.TrayMenu.PopulateRecentDictsMenu();
@@ -786,12 +787,16 @@ namespace Wortschatz
             this.txtInterval.BorderStyle = BorderStyle.FixedSingle;
             this.txtInterval.MaxLength = 2;
             this.txtInterval.Size = new Size(20, 20);
+            // Mono 6.8 sizes the inner TextBox to its text, ignoring AutoSize = false and Size.
+            this.txtInterval.Control.MinimumSize = new Size(20, 0);
             this.txtInterval.ToolTipText = App.ResMan.GetString("TooltipInterval");
 
             this.txtFilter.AutoSize = false;
             this.txtFilter.BorderStyle = BorderStyle.FixedSingle;
             this.txtFilter.MaxLength = 10;
             this.txtFilter.Size = new Size(86, 20);
+            // Mono 6.8 sizes the inner TextBox to its text, ignoring AutoSize = false and Size.
+            this.txtFilter.Control.MinimumSize = new Size(86, 0);
             this.txtFilter.ToolTipText = App.ResMan.GetString("TooltipFilter");
             this.txtFilter.KeyUp += new KeyEventHandler(this.txtFilter_KeyUp);
 

@@ -89,13 +89,13 @@ namespace Tests
           p.Card.OpenDict(path);
         p.Card.OpenDict(paths[3]);
 
-        // Reopening a listed file moves it to the front of at most four earlier entries.
-        var expected = new[] { paths[3], paths[5], paths[4], paths[2] };
+        // Reopening a listed file moves it to the front and keeps the other four.
+        var expected = new[] { paths[3], paths[5], paths[4], paths[2], paths[1] };
         Assert.Equal(string.Join(",", expected), Settings.Default.RecentDicts);
         var recent = p.MenuItem("Recent dictionaries");
         Assert.True(recent.Visible);
-        Assert.Equal(expected, recent.MenuItems.Cast<MenuItem>().Take(4).Select(i => (string)i.Tag));
-        Assert.Equal("-", recent.MenuItems[4].Text);
+        Assert.Equal(expected, recent.MenuItems.Cast<MenuItem>().Take(5).Select(i => (string)i.Tag));
+        Assert.Equal("-", recent.MenuItems[5].Text);
 
         p.Card.CloseDict();
         recent.MenuItems[2].PerformClick();
@@ -132,6 +132,7 @@ namespace Tests
 
         p.CardField<ToolStripSplitButton>("sbtnOrder").PerformButtonClick();
         Assert.Equal((int)ShowOrder.Sequentially, Settings.Default.ShowOrder);
+        Assert.Equal(new[] { false, true }, new[] { "smiOrderRnd", "smiOrderSeq" }.Select(n => p.CardField<ToolStripMenuItem>(n).Checked));
         Click(p, "smiOrderRnd");
         Assert.Equal((int)ShowOrder.Random, Settings.Default.ShowOrder);
         Assert.True(p.CardField<ToolStripMenuItem>("smiOrderRnd").Checked);
@@ -148,6 +149,7 @@ namespace Tests
         p.Card.ShowCard();
         p.Card.OpenDict(TestEnv.GoodDict());
         var filter = p.CardField<ToolStripTextBox>("txtFilter");
+        Assert.Equal(86, filter.Control.Width);
 
         filter.Text = "ha";
         Click(p, "btnFilterSearch");

@@ -30,7 +30,8 @@ namespace Tests
     {
       var info = new DictInfo();
       var dicts = NewDictionaries();
-      string path = TestEnv.GoodDict();
+      // Indented as the README's example: the line before </content> holds only white space.
+      string path = TestEnv.Wdt("indented.wdt", "german.xml", TestEnv.DictXml("\n" + TestEnv.Words + "\n  "));
 
       Assert.Null(Files.LoadFile(path, dicts, ref info));
 
@@ -41,6 +42,7 @@ namespace Tests
       Assert.Equal("A. Test", info.Author);
       Assert.Equal("CC0", info.License);
       Assert.Equal("All, animals, home, nature", info.Categories);
+      Assert.Equal(new int?[] { null, null, 5, 5 }, dicts.SelectWordsInDict(TestEnv.Str("AllCategory"), "", SearchFields.Text));
     }
 
     [Fact]
