@@ -120,6 +120,15 @@ namespace Tests
   }
 
   /// <summary>
+  /// A nested type with nothing in it, asked for as public.
+  /// </summary>
+  public class EmptyTypeBuilder : TypeBuilderWithSymInfo
+  {
+    public EmptyTypeBuilder() { _TypeName = "Empty"; _TypeAttr = TypeAttributes.Public; _BaseType = typeof(object); }
+    protected override void BuildType() { }
+  }
+
+  /// <summary>
   /// Z9: dynamic assemblies, EmitUtils and the proxy types built on them.
   /// </summary>
   public class RuntimeTests
@@ -177,7 +186,7 @@ namespace Tests
     }
 
     [Fact]
-    public void EmitUtils_LoadsArgsConstantsAndIndirectValues()
+    public void EmitUtils_LoadsArgsConstantsIndirectValues_StoresStaticFields_NestsTypes()
     {
       var args = Enumerable.Repeat(typeof(int), 300).ToArray();
       var dm = new DynamicMethod("pick", typeof(int), args, typeof(RuntimeTests).Module);
@@ -203,6 +212,18 @@ namespace Tests
       ilg.Emit(OpCodes.Ret);
       Assert.Equal(2.5, box.Invoke(null, new object[] { 2.5 }));
       Assert.Throws<Exception>(() => ilg.EmitCast(typeof(int), typeof(string)));
+
+      var tb = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("Tests.Holder"), AssemblyBuilderAccess.Run)
+        .DefineDynamicModule("Holder").DefineType("Holder", TypeAttributes.Public);
+      var fb = tb.DefineField("Value", typeof(int), FieldAttributes.Public | FieldAttributes.Static);
+      ilg = tb.DefineMethod("Set", MethodAttributes.Public | MethodAttributes.Static, typeof(void), new[] { typeof(int) }).GetILGenerator();
+      ilg.EmitLdArg(0);
+      ilg.EmitSt(fb);
+      ilg.Emit(OpCodes.Ret);
+      Assert.True(new EmptyTypeBuilder().CreateNestedType(null, tb).IsNestedPublic);
+      var holder = tb.CreateType();
+      holder.GetMethod("Set").Invoke(null, new object[] { 42 });
+      Assert.Equal(42, holder.GetField("Value").GetValue(null));
     }
   }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Microsoft.Win32;
 using ZalsaTro;
 using ZalsaTro.Drawing;
@@ -79,6 +80,7 @@ namespace Tests
         });
         Assert.True(Ink(cut, 0, 31));
         Assert.False(Ink(cut, 31, 40));
+        Assert.False(Ink(Draw(g => g.DrawStringEx("", font, Brushes.Black, new Rectangle(0, 0, 30, 40), new StringFormat())), 0, 40));
       }
     }
 
@@ -144,6 +146,9 @@ namespace Tests
       Assert.Matches("report-[0-9a-f]{2}\\.log$", second);
       Assert.Throws<ArgumentException>(() => FileUtils.CreateTmpFileWithUniqueName(9, (s, f) => s));
       Assert.Throws<DirectoryNotFoundException>(() => FileUtils.CreateTmpFileWithUniqueName(Path.Combine(Tmp, "no", "dir"), "a", "b", false));
+      // A name too long fails on every try, so it is thrown instead of retried for ever.
+      var tooLong = Task.Run(() => FileUtils.CreateTmpFileWithUniqueName(Tmp, new string('n', 300), "b", false));
+      Assert.IsType<PathTooLongException>(Assert.Throws<AggregateException>(() => tooLong.Wait(10000)).InnerException);
 
       string name;
       using (var tmp = FileUtils.CreateTmpFile("wortschatz", "tmp")) {

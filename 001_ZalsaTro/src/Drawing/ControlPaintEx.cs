@@ -135,7 +135,7 @@ public static class ControlPaintEx {
 		// The same reduction by one as DrawRect keeps the ellipse stroke inside rc.
 		rc.Width  -= 1;
 		rc.Height -= 1;
-		g.DrawEllipse(new Pen(c), rc);
+		using (var pen = new Pen(c)) g.DrawEllipse(pen, rc);
 	}
 
 	/// <summary>
@@ -146,7 +146,7 @@ public static class ControlPaintEx {
 	) {
 		rc.Width  -= 1;
 		rc.Height -= 1;
-		g.DrawEllipse(new Pen(c, penWidth), rc);
+		using (var pen = new Pen(c, penWidth)) g.DrawEllipse(pen, rc);
 	}
 
 	/// <summary>
@@ -311,6 +311,8 @@ public static class ControlPaintEx {
 	public static void DrawStringEx(
 		this System.Drawing.Graphics g, string s, Font font, Brush brText, Rectangle rcText, StringFormat sf
 	){
+		// The caller's format gets its own alignment back at the end.
+		var alignment = sf.Alignment;
 		// 余白込みのテキスト矩形を得る
 		var metrics = GetTextMetrics(g, s, font, sf);
 		// The measured width includes GDI+ side bearings, so the text is counted as too wide only
@@ -351,6 +353,7 @@ public static class ControlPaintEx {
 			rcEllipsis.Offset(rcText.Right, 0);
 			if (rcEllipsis.Width > 0)
 				g.DrawString(ellipsis, font, brText, rcEllipsis, sfEllipsis);
+			sfEllipsis.Dispose();
 
 		} else { // 余白込みのテキスト矩形が描画範囲内に収まる時
 
@@ -388,6 +391,7 @@ public static class ControlPaintEx {
 		// 通常テキストを描く
 		if (rcText.Width > 0)
 			g.DrawString(s, font, brText, rcText, sf);
+		sf.Alignment = alignment;
 	}
 
 	private struct TextMetrics {
@@ -404,12 +408,15 @@ public static class ControlPaintEx {
 		// 文字列全体の範囲を測る
 		sf.SetMeasurableCharacterRanges(new CharacterRange[]{new CharacterRange(0, s.Length)});
 		var regions = g.MeasureCharacterRanges(s, font, rcMeasureText, sf);
+		// Empty text gives no region, and so no width and no margins.
+		if (regions.Length == 0) return new TextMetrics();
 
 		List<int> ndLeftAry = new List<int>();
 		List<int> ndWidthAry = new List<int>();
 		List<int> ndRightAry = new List<int>();
 		foreach (var region in regions) {
 			var rcBounds = region.GetBounds(g);
+			region.Dispose();
 			int ndLeft  = (int)Math.Round(rcBounds.X);
 			int ndRight = (int)Math.Round(rcBounds.Right);
 			ndLeftAry.Add(ndLeft);

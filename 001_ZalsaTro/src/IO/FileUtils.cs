@@ -97,7 +97,9 @@ namespace ZalsaTro.IO {
 			for(;;) {
 				// Random values are used instead of a counter, so the loop keeps retrying until a
 				// name is free and has no upper bound.
-				int i = _rnd.Value.Next(max);
+				// Random is not thread-safe, so concurrent callers take turns.
+				int i;
+				lock(_rnd) i = _rnd.Value.Next(max);
 				string suffix = i.ToString("x").PadLeft(nDigits, '0');
 				string fileName = buildFileName(suffix, first);
 				first = false;
@@ -116,6 +118,8 @@ namespace ZalsaTro.IO {
 					// looping forever.
 					throw;
 				} catch(IOException) {
+					// Only a name taken meanwhile is retried; any other failure would repeat.
+					if(!File.Exists(fileName) && !Directory.Exists(fileName)) throw;
 				}
 			}
 		}

@@ -154,7 +154,7 @@ namespace ZalsaTro.Runtime {
         }
 
         public static void EmitSt(this ILGenerator ilg, FieldBuilder fb) {
-            ilg.Emit(OpCodes.Stfld, fb);
+            ilg.Emit(fb.IsStatic ? OpCodes.Stsfld : OpCodes.Stfld, fb);
         }
 
         public static void EmitSt(this ILGenerator ilg, LocalBuilder lb) {

@@ -74,7 +74,7 @@ namespace ZalsaTro.Runtime {
 			else {
 				// Nested types ignore the public flag of _TypeAttr for visibility and are always
 				// made NestedPublic.
-				ta |= TypeAttributes.NestedPublic;
+				ta = (ta & ~TypeAttributes.VisibilityMask) | TypeAttributes.NestedPublic;
 				_tb = _tbContainer.DefineNestedType(_TypeName, ta, _BaseType, _InterfaceTypes);
 			}
 
@@ -226,15 +226,15 @@ namespace ZalsaTro.Runtime {
 				case FieldAttributes.Private: accessPart = "private"; break;
 				case FieldAttributes.Public: accessPart = "public"; break;
 				case FieldAttributes.Assembly: accessPart = "internal"; break;
-				case FieldAttributes.FamANDAssem: accessPart = "internal protected"; break;
-				case FieldAttributes.FamORAssem: accessPart = "protected"; break;
-				case FieldAttributes.Family: accessPart = "protected private"; break;
+				case FieldAttributes.FamANDAssem: accessPart = "private protected"; break;
+				case FieldAttributes.FamORAssem: accessPart = "protected internal"; break;
+				case FieldAttributes.Family: accessPart = "protected"; break;
 				default: accessPart = ""; break;
 			}
 			string otherPart;
-			// Only a single flag from ReservedMask matches a case; combinations fall to the
+			// Only a single flag besides the access matches a case; combinations fall to the
 			// default and give an empty part.
-			switch (a & FieldAttributes.ReservedMask) {
+			switch (a & ~FieldAttributes.FieldAccessMask) {
 				case FieldAttributes.Static: otherPart = "static"; break;
 				case FieldAttributes.InitOnly: otherPart = "readonly"; break;
 				case FieldAttributes.Literal: otherPart = "literal"; break;
