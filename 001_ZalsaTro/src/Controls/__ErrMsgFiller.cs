@@ -22,6 +22,8 @@ namespace ZalsaTro.Controls {
     public ErrMsgFiller(RichTextBox rtb) {
       _rtMsg = rtb;
       _fonts = new MsgBoxFonts(_rtMsg.Font);
+      // The fonts live as long as the box.
+      _rtMsg.Disposed += (s, e) => _fonts.Dispose();
     }
 
     /// <summary>
@@ -103,7 +105,7 @@ namespace ZalsaTro.Controls {
 
 
 
-  class MsgBoxFonts {
+  class MsgBoxFonts : IDisposable {
     private Dictionary<String, System.Drawing.Font> _fonts = new Dictionary<String, System.Drawing.Font>();
 
     public MsgBoxFonts(System.Drawing.Font baseFont) {
@@ -113,6 +115,10 @@ namespace ZalsaTro.Controls {
 
     public System.Drawing.Font this[String id] {
       get { return _fonts.Get(id); }
+    }
+
+    public void Dispose() {
+      foreach (var font in _fonts.Values) font.Dispose();
     }
   }
 
