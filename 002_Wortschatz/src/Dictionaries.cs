@@ -81,8 +81,10 @@ namespace Wortschatz
       var rnd = new Random();
       // Picks among cnt-1 slots and skips over the current word, so the same word is never
       // returned twice in a row; with 5 words, r in 0..3, and current index 2, r 2 becomes 3.
-      int r = rnd.Next(0, cnt-1);
-      if (curMsg != null && r >= selectedWords.IndexOf(curMsg)) r++;
+      // A current word outside the selection leaves all cnt slots open.
+      int cur = curMsg == null ? -1 : selectedWords.IndexOf(curMsg);
+      int r = rnd.Next(0, cur < 0 ? cnt : cnt-1);
+      if (cur >= 0 && r >= cur) r++;
       return selectedWords.ElementAt(r);
     }
 

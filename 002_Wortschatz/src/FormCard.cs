@@ -161,6 +161,7 @@ namespace Wortschatz
             App.FrmMain.TrayMenu.ToggleAboutDictMenu(false);
             this.dictionaries.Init();
             this.DictInfo = new DictInfo();
+            this.cmbCategories.Items.Clear();
         }
 
         /// <summary>
@@ -556,7 +557,10 @@ namespace Wortschatz
         void SettingShowOrder(ShowOrder val)
         {
             string strImg = ((int)val == (int)ShowOrder.Random) ? "order_rnd.png" : "order_seq.png";
+            var oldImage = this.sbtnOrder.Image;
             this.sbtnOrder.Image = new Bitmap(ResUtils.GetStreamSafe(strImg, typeof(App)));
+            // The picture it replaces is no longer drawn.
+            oldImage?.Dispose();
 
             Properties.Settings.Default.ShowOrder = (int)val;
             this.dictionaries.ResetSelected();

@@ -198,10 +198,11 @@ namespace Wortschatz
     void Language_Select(object sender, EventArgs e)
     {
       var item = (MenuItem)sender;
-      // Choosing the current language does nothing; a new choice takes effect only after a
-      // restart.
+      // Choosing the checked language does nothing; a new choice moves the tick to it and takes
+      // effect only after a restart.
       if (!item.Checked) {
         Settings.Default.Locale = item.Tag.ToString();
+        foreach (MenuItem mi in item.Parent.MenuItems) mi.Checked = mi == item;
         MsgBox.Info(App.ResMan.GetString("NeedAppRestart"));
       }
     }
