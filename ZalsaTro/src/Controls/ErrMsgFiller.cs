@@ -46,7 +46,7 @@ namespace ZalsaTro.Controls {
 
     private void _FillTextBox() {
       if (_ShowErrInfo) {
-        FillErrInfo2();
+        AppendErrInfoItems();
       } else {
         if (!String.IsNullOrEmpty(Msg)) {
           _rtMsg.AppendText(Msg);
@@ -58,11 +58,11 @@ namespace ZalsaTro.Controls {
     /// Each Selection* setting styles the text appended after it, so it must be set before
     /// AppendText. Items are separated by a blank line.
     /// </summary>
-    private void FillErrInfo2() {
-      List<ErrorInfoItem> list1 = ErrInfo.GetErrorInfoItemList();
-      if (list1 != null) {
+    private void AppendErrInfoItems() {
+      List<ErrorInfoItem> items = ErrInfo.GetErrorInfoItemList();
+      if (items != null) {
         Boolean first = true;
-        foreach (var item in list1) {
+        foreach (var item in items) {
           if (!first) _rtMsg.AppendText("\r\n\r\n");
           first = false;
           if (!String.IsNullOrEmpty(item.ExTypeName)) {
@@ -84,17 +84,16 @@ namespace ZalsaTro.Controls {
             _rtMsg.SelectionFont = _rtMsg.Font;
             _rtMsg.SelectionColor = _rtMsg.ForeColor;
             _rtMsg.SelectionIndent = 20;
-            Boolean first2 = true;
+            Boolean firstLine = true;
             foreach (StackLine line in item.StackLines) {
               if (_ShowSysLines || !line.IsSystem) {
                 // The separator is written only between shown lines, so hidden framework lines
                 // leave no empty lines behind.
-                if (!first2) _rtMsg.AppendText("\r\n");
-                first2 = false;
+                if (!firstLine) _rtMsg.AppendText("\r\n");
+                firstLine = false;
                 // Framework lines are shown in silver, and other lines in the box's normal color.
                 _rtMsg.SelectionColor = line.IsSystem ? Color.Silver : _rtMsg.ForeColor;
-                String msg = line.GetLineText();
-                _rtMsg.AppendText(msg);
+                _rtMsg.AppendText(line.GetLineText());
               }
             }
           }
