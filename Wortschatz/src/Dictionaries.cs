@@ -38,12 +38,11 @@ namespace Wortschatz
         int len = cols.Length;
         // A blank line is no word. Missing trailing columns become empty strings; fields are
         // separated by '|'.
-        var wd = l.IsEmptyWS() ? null : new WordData() { 
+        return l.IsEmptyWS() ? null : new WordData() { 
           Text = cols[0].Trim(), Info = len >= 2 ? cols[1].Trim() : "",
           Transcription = len >= 3 ? cols[2].Trim() : "", TextTranslation = len >= 4 ? cols[3].Trim() : "",
           Category = len >= 5 ? cols[4].Trim() : "", Comment = len >= 6 ? cols[5].Trim() : ""
         };
-        return wd;
       }).Where(i => i != null).ToArray();
       dictionary.AddRange(dictData);
     }
@@ -133,8 +132,7 @@ namespace Wortschatz
           var txt = field == SearchFields.Text ? w.Text : w.TextTranslation;
           // The filter is a regular expression matched case-insensitively against the word or its
           // translation.
-          var mtc = txt.RegexIsMatch(filter, RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
-          return mtc;
+          return txt.RegexIsMatch(filter, RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
         }).ToList();
         res[1] = filteredWords.Count;
       }

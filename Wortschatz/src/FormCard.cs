@@ -556,7 +556,7 @@ namespace Wortschatz
 
         void SettingShowOrder(ShowOrder val)
         {
-            string strImg = ((int)val == (int)ShowOrder.Random) ? "order_rnd.png" : "order_seq.png";
+            string strImg = (val == ShowOrder.Random) ? "order_rnd.png" : "order_seq.png";
             var oldImage = this.sbtnOrder.Image;
             this.sbtnOrder.Image = new Bitmap(ResUtils.GetStreamSafe(strImg, typeof(App)));
             // The picture it replaces is no longer drawn.

@@ -181,13 +181,12 @@ namespace Wortschatz
     }
 
     private String CompactPath(String path) {
-      var _sep = Path.DirectorySeparatorChar;
-      var pp = path.Split2(_sep);
+      var sep = Path.DirectorySeparatorChar;
+      var pp = path.Split2(sep);
       // Paths of up to four parts are shown whole; "C:\a\b\c\d\f.txt" becomes "C:\a\...\d\f.txt".
       if (pp.Length <= 4) return path;
       // path0\path1\...\pathN\filename.ext
-      var res = StringExt.FormatF("{0}{0}{0}{0}...{0}{0}{0}{0}", pp[0], _sep, pp[1], _sep, _sep, pp[pp.Length-2], _sep, pp[pp.Length-1]);
-      return res;
+      return StringExt.FormatF("{0}{0}{0}{0}...{0}{0}{0}{0}", pp[0], sep, pp[1], sep, sep, pp[pp.Length-2], sep, pp[pp.Length-1]);
     }
 
     public bool ContextMenuEnabled {

@@ -39,11 +39,11 @@ public static class Math2 {
 
 	// 整数に丸める
 	public static int ToIntRound(this float v)
-		{ return (int)Math.Round((double)v);	}
+		{ return (int)Math.Round(v);	}
 
 	// 切り上げて整数にする
 	public static int ToIntCeiling(this float v)
-		{ return (int)Math.Ceiling((double)v);	}
+		{ return (int)Math.Ceiling(v);	}
 
 }
 

@@ -446,7 +446,7 @@ static class DbgUtils {
 	public static bool ScrollLockOn{
 		// Bit 0 of GetKeyState is the toggle state, so this reads whether Scroll Lock is latched
 		// rather than held down.
-		get { return ((GetKeyState(0x91) & 1) != 0); }
+		get { return ((GetKeyState((int)Keys.Scroll) & 1) != 0); }
 	}
 
 }

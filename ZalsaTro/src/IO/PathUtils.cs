@@ -12,7 +12,6 @@ using ZalsaTro.Collections;
 namespace ZalsaTro.IO {
     public static class PathUtils {
         public static string GetRelativePath(string fileName, string baseDir) {
-            var ch = Path.DirectorySeparatorChar;
             var dir1 = Path.GetDirectoryName(fileName);
             var shortFileName = Path.GetFileName(fileName);
             var relativeDir = GetRelativeFolder(dir1, baseDir);

@@ -29,8 +29,7 @@ namespace ZalsaTro.Runtime {
 			// assembly, not from the builder, so the returned type comes from the file on disk.
 			var asmName = new AssemblyName { CodeBase = StringPathExt.PathCombine(curDir, asnName + ".dll") };
 			var loadedAsm = Assembly.Load(asmName);
-			var t = loadedAsm.GetType(EscapeTypeName(_TypeName));
-			return t;
+			return loadedAsm.GetType(EscapeTypeName(_TypeName));
 		}
 
 		private Type CreateType(DynamicAssembly asm) {
@@ -195,8 +194,8 @@ namespace ZalsaTro.Runtime {
 			// Type.GetTypeArray uses each argument's runtime type, so the constructor must match
 			// those exact types; a null argument cannot be matched this way.
 			var argTypes = Type.GetTypeArray(args);
-			var cctor = t.GetConstructor(argTypes);
-			return new CustomAttributeBuilder(cctor, args);
+			var ctor = t.GetConstructor(argTypes);
+			return new CustomAttributeBuilder(ctor, args);
 		}
 
 
@@ -251,11 +250,11 @@ namespace ZalsaTro.Runtime {
 		}
 
 		protected static MethodInfo GetMethodByNameAndArgs(Type t, string name, BindingFlags flags, params Type[] argTypes) {
-			var ctor = t.GetMethod(name, flags, null, argTypes, null);
-			if (ctor == null)
+			var mi = t.GetMethod(name, flags, null, argTypes, null);
+			if (mi == null)
 				throw new ArgumentException("Method [{0}] {0}({0}) is not found in type {0}".FormatF(flags, name,
 					argTypes.ToStringDelimited(", ", ta => ta.GetFullName()), t.GetFullName()));
-			return ctor;
+			return mi;
 		}
 		private MethodInfo GetMethodForOverride(string name, Type retType, ParameterDesc[] prmDescs) {
 			// SingleOrDefault throws if more than one base method matches the name and signature.

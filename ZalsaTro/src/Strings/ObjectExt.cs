@@ -7,7 +7,7 @@ namespace ZalsaTro.Strings
 		{
 			// Formattable values use their default format with a null provider; null becomes an
 			// empty string.
-			return o == null ? "" : o is string ? (string)o : o is IFormattable ? ((IFormattable)o).ToString((string)null, (IFormatProvider)null) : o.ToString();
+			return o == null ? "" : o is string ? (string)o : o is IFormattable ? ((IFormattable)o).ToString(null, null) : o.ToString();
 		}
 	}
 }
